@@ -9,6 +9,7 @@ namespace LorlaVex.Elf.Parser {
 		static void Main(string[] args) {
 			CommandLineParser p = new CommandLineParser(Environment.CommandLine);
 			p.CaseInsensitive = true;
+			p.SwitchTokens = new char[] { '-' };
 
 			p.AddSwitch("i", SourceElfSwitch);
 			p.AddSwitch("o", (@switch, value) => { Options.OutputPath = value; });
