@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.IO.Compression;
 using System.Reflection;
 using System.Diagnostics;
 
@@ -12,12 +11,12 @@ namespace LorlaVex.Elf.Parser {
 
 		public static string Help {
 			get {
-				Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
+				Assembly asm = Assembly.GetExecutingAssembly();
 				FileVersionInfo info = FileVersionInfo.GetVersionInfo(asm.Location);
 				string exe = Path.GetFileName(info.FileName);
 
-				return String.Format(@"{0} {1}- LorlaVex ELF Parser
-    Version: {2}
+				return String.Format(@"{0} - LorlaVex ELF Parser
+    Version: {1}
 
 usage:
 {0} -i <elffile> [-o <xmlfile>] [-incl_sect_bin] [-help]
@@ -29,7 +28,7 @@ where:
 -help          Displays this help message
 -incl_sect_bin Flag to enable output of binary data in <xmlfile> (defaults
                 to not including binary data)
-", exe, String.Empty, info.FileVersion);
+", exe, info.FileVersion);
 			}
 		}
 	}
