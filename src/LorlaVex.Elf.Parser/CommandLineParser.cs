@@ -41,7 +41,7 @@ namespace LorlaVex {
 
 		public CommandLineParser(string commandLine) {
 			if (String.IsNullOrEmpty(commandLine)) {
-				throw new ArgumentNullException(commandLine);
+				throw new ArgumentNullException("commandLine");
 			}
 
 			this.commandLine = commandLine.Trim();
@@ -49,7 +49,7 @@ namespace LorlaVex {
 
 		public void AddSwitch(string commandSwitch, SimpleSwitchHandler handler) {
 			if (String.IsNullOrEmpty(commandSwitch)) {
-				throw new ArgumentNullException("value");
+				throw new ArgumentNullException("commandSwitch");
 			}
 
 			if (handler == null) {
@@ -61,7 +61,7 @@ namespace LorlaVex {
 
 		public void AddSwitch(string commandSwitch, ListSwitchHandler handler) {
 			if (String.IsNullOrEmpty(commandSwitch)) {
-				throw new ArgumentNullException("value");
+				throw new ArgumentNullException("commandSwitch");
 			}
 
 			if (handler == null) {
